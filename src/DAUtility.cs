@@ -116,13 +116,13 @@ namespace DAModder
         /// </summary>
         private void CheckModFolder(String sBase, String sUID)
         {
-            // Trailing backslashes are trimmed from both paths so that "C:\\a\\" and "C:\\a"
+            // Trailing separators are trimmed from both full paths so that "C:\\a\\" and "C:\\a"
             // compare equal. The prefix test then adds exactly one separator, so a sibling such as
             // "C:\\ab" is not taken to be inside "C:\\a".
-            String basePath = Path.GetFullPath(sBase).TrimEnd('\\');
-            String modPath = Path.GetFullPath(basePath + "\\" + sUID).TrimEnd('\\');
+            String basePath = Path.GetFullPath(sBase).TrimEnd(Path.DirectorySeparatorChar);
+            String modPath = Path.GetFullPath(basePath + "\\" + sUID).TrimEnd(Path.DirectorySeparatorChar);
             if (!String.Equals(modPath, basePath, StringComparison.OrdinalIgnoreCase) &&
-                !modPath.StartsWith(basePath + "\\", StringComparison.OrdinalIgnoreCase))
+                !modPath.StartsWith(basePath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 throw new InvalidDataException("The mod UID '" + sUID + "' is not a valid folder name.");
         }
 
@@ -162,9 +162,9 @@ namespace DAModder
         {
             DALog.TraceIn("DAUtility.GetFilename", sPath);
             String sFilename = "";
-            // Without a backslash the whole string is returned. A path ending in a backslash gives
-            // "".
-            sFilename = sPath.Substring(sPath.LastIndexOf("\\") + 1);
+            // Cuts at the last backslash or slash. Without either the whole string is returned. A
+            // path ending in one gives "".
+            sFilename = sPath.Substring(sPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
             DALog.TraceOut("DAUtility.GetFilename", sFilename);
             return sFilename;
         }
