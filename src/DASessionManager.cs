@@ -147,7 +147,7 @@ namespace DAModder
 		}
 		
 		/// <summary>
-		/// Returns the text after the last backslash, or the whole string when there is none.
+		/// Returns the text after the last backslash or slash, or the whole string when there is none.
 		/// </summary>
 		private	string BaseFilename(string sPath)
 		{
@@ -155,14 +155,14 @@ namespace DAModder
 			
 			string sBaseFilename = "";
 			
-			sBaseFilename = sPath.Substring(sPath.LastIndexOf("\\")+1);
+			sBaseFilename = sPath.Substring(sPath.LastIndexOfAny(new char[] {'\\', '/'})+1);
 			
 			DALog.TraceOut("DASessionManager.BaseFilename", sBaseFilename);
 			return sBaseFilename;
 		}
 		
 		/// <summary>
-		/// Keeps the trailing backslash. "C:\a\b\c.txt" gives "C:\a\b\".
+		/// Keeps the trailing backslash or slash. "C:\a\b\c.txt" gives "C:\a\b\".
 		/// </summary>
 		private string FullPath(string sPath)
 		{
@@ -170,7 +170,7 @@ namespace DAModder
 			
 			string sFullPath = "";
 			
-			sFullPath = sPath.Substring(0, sPath.LastIndexOf("\\")+1);
+			sFullPath = sPath.Substring(0, sPath.LastIndexOfAny(new char[] {'\\', '/'})+1);
 			
 			DALog.TraceOut("DASessionManager.FullPath", sFullPath);
 			return sFullPath;
@@ -219,7 +219,7 @@ namespace DAModder
 				else
 				{
 					string tmpPath			= sPath.Substring(sBasePath.Length);
-					string[] sDelimiters	= {"\\"};
+					string[] sDelimiters	= {"\\", "/"};
 					string[] tmpDAPath 		= tmpPath.Split(sDelimiters, StringSplitOptions.RemoveEmptyEntries);
 					int iParseDepth			= tmpDAPath.Length;
 				
