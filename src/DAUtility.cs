@@ -80,7 +80,7 @@ namespace DAModder
                 description = HttpUtility.HtmlAttributeEncode(description);
 
                 String token = "YOUR_API_TOKEN";
-                String host = @"http://tracker.example";
+                String host = Environment.GetEnvironmentVariable("TRACKER_HOST") ?? @"http://tracker.example";
                 String pid = "42256";
                 String path = host + "/projects/" + pid + "/tickets.xml?_token=" + token;
 
