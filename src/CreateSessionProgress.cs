@@ -25,7 +25,7 @@ namespace DAModder
             Controls.AddRange(new Control[] { labelStatus, progressLocal });
         }
 
-        public String Status { get { return labelStatus.Text; } set { labelStatus.Text = value; } }
+        public String Status { get { return labelStatus.Text; } set { labelStatus.Text = value; labelStatus.Refresh(); } }
         public int ProgressLocal { get { return progressLocal.Value; } set { progressLocal.Value = value; } }
         public int ProgressLocalMax { get { return progressLocal.Maximum; } set { progressLocal.Maximum = value; } }
     }

@@ -428,8 +428,8 @@ namespace DAModder
                 
             // Matches any file with "readme" in its name anywhere below the mod folder; only the
             // first match is read.
-            string[] p1 = Directory.GetFiles(this.ModPath, "*readme*",
-                SearchOption.AllDirectories);
+            string[] p1 = Array.FindAll(Directory.GetFiles(this.ModPath, "*",
+                SearchOption.AllDirectories), f => Path.GetFileName(f).ToLower().Contains("readme"));
             if (p1.Length > 0)
             {
 
@@ -463,8 +463,8 @@ namespace DAModder
                 return "";
             }
 
-            string[] p1 = Directory.GetFiles(this.ModPath, "*changelog*",
-                SearchOption.AllDirectories);
+            string[] p1 = Array.FindAll(Directory.GetFiles(this.ModPath, "*",
+                SearchOption.AllDirectories), f => Path.GetFileName(f).ToLower().Contains("changelog"));
             if (p1.Length > 0)
             {
 
@@ -573,13 +573,13 @@ namespace DAModder
                 DALog.TraceOut("DAModDetails.Load", "ModPath does not exist");
                 return;
             }
-            string[] p1 = Directory.GetFiles(this.sModPath, "*readme*",
-                SearchOption.AllDirectories);
+            string[] p1 = Array.FindAll(Directory.GetFiles(this.sModPath, "*",
+                SearchOption.AllDirectories), f => Path.GetFileName(f).ToLower().Contains("readme"));
             if(p1.Length>0)
                 this.bHasReadme = true;
 
-            p1 = Directory.GetFiles(this.sModPath, "*changelog*",
-                SearchOption.AllDirectories);
+            p1 = Array.FindAll(Directory.GetFiles(this.sModPath, "*",
+                SearchOption.AllDirectories), f => Path.GetFileName(f).ToLower().Contains("changelog"));
             if(p1.Length>0)
                 this.bHasChangelog = true;
 

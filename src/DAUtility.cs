@@ -204,13 +204,12 @@ namespace DAModder
             FastZip fastZip = new FastZip(zipEvents);
             fastZip.ExtractZip(sPath, pathStaging + "\\preStage","");
             //Check to see if this is a compatible mod...do we have a dazip file?
-            String[] dazips = Directory.GetFiles(pathStaging + "\\preStage", "*.dazip", SearchOption.TopDirectoryOnly);
+            String[] dazips = Directory.GetFiles(pathStaging + "\\preStage", "*", SearchOption.TopDirectoryOnly);
 
             String dazip = "";
 
             // When more than one .dazip sits at the top level, the last one listed wins. The
-            // extension test repeats the filter on GetFiles, which can also match longer
-            // extensions that begin with "dazip".
+            // extension test picks them out of all the top-level files, whatever their case.
             foreach(String file in dazips)
             {
                 if (GetFileExtension(file).ToLower() == "dazip")
@@ -234,8 +233,8 @@ namespace DAModder
                     CheckModFolder(pathStaging + "\\damodder\\Contents\\AddIns", mod.UID);
                 
                     //Add a readme if there is one
-                    String[] readmes = Directory.GetFiles(pathStaging + "\\preStage", "*readme*", SearchOption.TopDirectoryOnly);
-                    String[] changelogs = Directory.GetFiles(pathStaging + "\\preStage", "*changelog*", SearchOption.TopDirectoryOnly);
+                    String[] readmes = Array.FindAll(Directory.GetFiles(pathStaging + "\\preStage", "*", SearchOption.TopDirectoryOnly), f => Path.GetFileName(f).ToLower().Contains("readme"));
+                    String[] changelogs = Array.FindAll(Directory.GetFiles(pathStaging + "\\preStage", "*", SearchOption.TopDirectoryOnly), f => Path.GetFileName(f).ToLower().Contains("changelog"));
                     
                     if (readmes.Length > 0)
                     {

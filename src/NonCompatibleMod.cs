@@ -25,10 +25,18 @@ namespace DAModder
 
             TextBox[] boxes = { textUID, textName, textVersion, textPublisher, textURL };
             for (int i = 0; i < boxes.Length; i++)
-                boxes[i].SetBounds(10, 10 + i * 30, 380, 20);
+                boxes[i].SetBounds(80, 10 + i * 30, 310, 20);
             textDetails.Multiline = true;
             textDetails.ScrollBars = ScrollBars.Vertical;
-            textDetails.SetBounds(10, 160, 380, 80);
+            textDetails.SetBounds(80, 160, 310, 80);
+            String[] captions = { "UID", "Name", "Version", "Publisher", "URL", "Details" };
+            for (int i = 0; i < captions.Length; i++)
+            {
+                Label label = new Label();
+                label.Text = captions[i];
+                label.SetBounds(10, 13 + i * 30, 65, 20);
+                Controls.Add(label);
+            }
 
             Button buttonOK = new Button();
             buttonOK.Text = "OK";

@@ -39,7 +39,7 @@ namespace DAModder.Tests
             String settings = Path.Combine(Start.Game, "Settings");
             Start.Write(Path.Combine(settings, "AddIns.xml"), Start.Manifest("listed_mod", "Listed Mod"));
             Start.Write(Path.Combine(settings, "DAModder.xml"), Start.Manifest("override_mod", "Override Mod", "CoreOverrideAddIn"));
-            Start.Write(Path.Combine(Start.Game, "AddIns", "listed_mod", "readme.txt"), "Listed readme");
+            Start.Write(Path.Combine(Start.Game, "AddIns", "listed_mod", "README.txt"), "Listed readme");
             Start.Write(Path.Combine(Start.Game, "packages", "core", "override", "override_mod", "changelog.txt"), "Override changes");
 
             String listed = Start.Run("details", "listed_mod");

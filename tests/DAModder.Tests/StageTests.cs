@@ -42,14 +42,14 @@ namespace DAModder.Tests
         {
             String zip = Path.Combine(Start.Work, "zip");
             Directory.CreateDirectory(zip);
-            File.Move(Dazip("my_mod"), Path.Combine(zip, "MyMod.dazip"));
-            Start.Write(Path.Combine(zip, "readme.txt"), "Read this first");
+            File.Move(Dazip("my_mod"), Path.Combine(zip, "MyMod.DAZIP"));
+            Start.Write(Path.Combine(zip, "ReadMe.txt"), "Read this first");
 
             String output = Start.Run("stage", Start.Zip(zip, Path.Combine(Start.Work, "MyMod.zip")));
 
             Assert.Contains("Staged: my_mod", output);
             Assert.True(File.Exists(Staged("Contents", "AddIns", "my_mod", "core", "a.erf")));
-            Assert.Equal("Read this first", File.ReadAllText(Staged("Contents", "AddIns", "my_mod", "readme.txt")));
+            Assert.Equal("Read this first", File.ReadAllText(Staged("Contents", "AddIns", "my_mod", "ReadMe.txt")));
         }
 
         [Fact]
