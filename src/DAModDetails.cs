@@ -174,9 +174,8 @@ namespace DAModder
         private void ParseModDetailsFromManifest(string sPath)
         {
             DALog.TraceIn("DAModDetails.ParseModDetailsFromManifest", "Path=" + sPath);
-            // The test is case sensitive here, unlike CleanManifestPath, so a path ending in
-            // "DAModder" gets a second "\damodder" added.
-            if (!sPath.EndsWith("damodder"))
+            // Case is ignored, as in CleanManifestPath.
+            if (!sPath.ToLower().EndsWith("damodder"))
             {
                 sPath += "\\damodder";
             }
@@ -318,10 +317,9 @@ namespace DAModder
             string[] relpaths = new string[fullpaths.Length];
             for (int i = 0; i < fullpaths.Length; i++)
             {
-                int icontpos = fullpaths[i].LastIndexOf("\\Contents");
-                // Drops everything up to and including the last "\Contents" (9 characters), so
+                int icontpos = sModPath.Length;
+                // Drops the mod's own "\Contents" folder (9 characters after ModPath), so
                 // "C:\M\Contents\data\x" becomes "\data\x" with its leading backslash kept.
-                // LastIndexOf picks the innermost match if a subfolder is also named Contents.
                 relpaths[i] = fullpaths[i].Remove(0, icontpos + 9);
             }
             DALog.TraceOut("DAModDetails.GetModDirectories", "");
@@ -373,8 +371,8 @@ namespace DAModder
             string[] relpaths = new string[fullpaths.Length];
             for (int i = 0; i < fullpaths.Length; i++)
             {
-                int icontpos = fullpaths[i].LastIndexOf("\\Contents");
-                // Keeps only the part after the last "\Contents" (9 characters), so each entry
+                int icontpos = sModPath.Length;
+                // Keeps only the part after the mod's own "\Contents" (9 characters), so each entry
                 // starts with a backslash and is relative to the Contents folder.
                 relpaths[i] = fullpaths[i].Remove(0, icontpos + 9);
             }
@@ -439,11 +437,14 @@ namespace DAModder
                 // decoding here.
                 UTF8Encoding temp = new UTF8Encoding(true);
                 int iRead;
-                // Decodes in 1024-byte chunks, so a multi-byte UTF-8 character split across a
-                // chunk boundary is decoded as two invalid pieces.
+                // Decodes in 1024-byte chunks; the decoder keeps a multi-byte UTF-8 character split
+                // across a chunk boundary until its last byte is read.
+                Decoder decoder = temp.GetDecoder();
                 while ((iRead = fs.Read(bitin, 0, bitin.Length)) > 0)
                 {
-                    strRead += temp.GetString(bitin, 0, iRead);
+                    char[] chars = new char[decoder.GetCharCount(bitin, 0, iRead)];
+                    decoder.GetChars(bitin, 0, iRead, chars, 0);
+                    strRead += new string(chars);
                 }
                 fs.Close();
             }
@@ -474,9 +475,12 @@ namespace DAModder
                 byte[] bitin = new byte[1024];
                 UTF8Encoding temp = new UTF8Encoding(true);
                 int iRead;
+                Decoder decoder = temp.GetDecoder();
                 while ((iRead = fs.Read(bitin, 0, bitin.Length)) > 0)
                 {
-                    strRead += temp.GetString(bitin, 0, iRead);
+                    char[] chars = new char[decoder.GetCharCount(bitin, 0, iRead)];
+                    decoder.GetChars(bitin, 0, iRead, chars, 0);
+                    strRead += new string(chars);
                 }
                 fs.Close();
             }
@@ -610,15 +614,14 @@ namespace DAModder
         {
             DALog.TraceIn("DAModDetails.SaveManifest", sPath);
             this.sModPath = this.CleanManifestPath(sPath);
-            // Writes to the path as passed, not to the cleaned ModPath, so the manifest goes into
-            // the given folder itself.
-            this.SaveModDetailsToManifest(sPath);
+            // Writes to the cleaned ModPath, where LoadManifest and GetUID look for it.
+            this.SaveModDetailsToManifest(this.sModPath);
             DALog.TraceOut("DAModDetails.SaveManifest", sPath);
         }
         public string GetUID(string sPath)
         {
             DALog.TraceIn("DAModDetails.GetUID", sPath);
-            if (!sPath.EndsWith("damodder"))
+            if (!sPath.ToLower().EndsWith("damodder"))
             {
                 sPath += "\\damodder";
             }

@@ -545,7 +545,7 @@ namespace DAModder
 				fProgressDialog.Status = "Preparing session manifest | Installed Mods";
 				fProgressDialog.Refresh();
 				
-				string[] sAddInFiles = Directory.GetFiles(sPath, "*", System.IO.SearchOption.AllDirectories);
+				string[] sAddInFiles = Directory.Exists(sPath) ? Directory.GetFiles(sPath, "*", System.IO.SearchOption.AllDirectories) : new string[0];
 				
 				foreach (string sFilename in sAddInFiles)
 				{
@@ -558,7 +558,7 @@ namespace DAModder
 
 				sPath = sBasePath + @"\Bioware\Dragon Age\packages";
 							
-				sAddInFiles = Directory.GetFiles(sPath, "*", System.IO.SearchOption.AllDirectories);
+				sAddInFiles = Directory.Exists(sPath) ? Directory.GetFiles(sPath, "*", System.IO.SearchOption.AllDirectories) : new string[0];
 				
 				foreach (string sFilename in sAddInFiles)
 				{
@@ -771,7 +771,7 @@ namespace DAModder
 			
 				// First, determin if its already in the saved game catalog or not
 			
-				for(int j = 0; j < 100; j++)
+				for(int j = 0; j < aCharacters.Length; j++)
 				{
 				
 					if(aCharacters[j].Name == sName)
@@ -797,6 +797,10 @@ namespace DAModder
 					}
 				}
 			
+				// All entries are taken, so the table grows by one for the new name.
+				Array.Resize(ref aCharacters, aCharacters.Length + 1);
+				aCharacters[aCharacters.Length - 1].Name = sName;
+				aCharacters[aCharacters.Length - 1].SaveSlots = new int[50];
 				DALog.TraceOut("DASessionManager.CharacterManager.AddCharacter", sName);
 			}
 		
@@ -814,7 +818,7 @@ namespace DAModder
 			
 				// First, determin if its already in the saved game catalog or not
 			
-				for(int j = 0; j < 100; j++)
+				for(int j = 0; j < aCharacters.Length; j++)
 				{
 				
 					if(aCharacters[j].Name == sName)
@@ -844,8 +848,6 @@ namespace DAModder
 				}
 				else
 				{
-					// When all 100 character entries are full, AddCharacter adds nothing and this
-					// repeated call finds no entry either.
 					AddCharacter(sName);
 					AddSaveSlot(sName, iSlot);
 				}
@@ -855,19 +857,20 @@ namespace DAModder
 		
 			/// <summary>
 			/// Sorts the slots descending in place, so the result is the rank from the highest
-			/// slot: 0 is the highest. An unknown name or a slot that was not kept gives -1.
+			/// slot: 0 is the highest. An unknown name gives -1; a slot that was not kept ranks
+			/// below the 50 kept ones and gives 50.
 			/// </summary>
 			public int GetSlotPosition(string sName, int iSlot)
 			{
 				DALog.TraceOut("DASessionManager.CharacterManager.GetPosition","");
-				int iPos = -1;
+				int iPos = 50;
 			
 				bool bFound = false;
 				int  iF		= -1;
 
 				// Determine if its already in the saved game catalog or not
 			
-				for(int j = 0; j < 100; j++)
+				for(int j = 0; j < aCharacters.Length; j++)
 				{
 					if(aCharacters[j].Name == sName)
 					{

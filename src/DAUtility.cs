@@ -105,6 +105,7 @@ namespace DAModder
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 
                 String responseValue = response.StatusDescription;
+                response.Close();
 
             }
         }
@@ -294,10 +295,9 @@ namespace DAModder
                     hasManifest = false;
                     //Ok we need to guess stuff now...*sigh*
                     String sFileName = GetFilename(sPath);
-                    // Throws when the file name has no ".zip" in it. This is case sensitive, so
-                    // "Mod.ZIP" fails too. Example: "My Mod.v2.zip" becomes "My Mod.v2", which
-                    // gives the UID "My_Mod_v2".
-                    sFileName = sFileName.Remove(sFileName.IndexOf(".zip")); //remove the .zip from the file name
+                    // Throws when the file name has no ".zip" in it, in any case. Example:
+                    // "My Mod.v2.zip" becomes "My Mod.v2", which gives the UID "My_Mod_v2".
+                    sFileName = sFileName.Remove(sFileName.ToLower().IndexOf(".zip")); //remove the .zip from the file name
 
                     //Extract and populate all the default details - user can change via the nice dialog if they want...
                     mod.UID = sFileName.Replace(" ", "_");
@@ -476,13 +476,12 @@ namespace DAModder
 
                     foreach (String file in mod.ModFiles)
                     {
-                        // A file whose name contains "changelog" is stored as changelog.txt. A
-                        // file containing only "readme" is stored as readme.txt and then copied a
-                        // second time under its own name by the else branch. Several matches
+                        // A file whose name contains "readme" is stored as readme.txt, and one
+                        // whose name contains "changelog" as changelog.txt. Several matches
                         // overwrite one another.
-                        if (file.ToLower().Contains("readme"))
+                        if (GetFilename(file).ToLower().Contains("readme"))
                             File.Copy(file, pathStaging + "\\damodder\\Contents\\packages\\core\\override\\" + mod.UID + "\\readme.txt" , true);
-                        if(file.ToLower().Contains("changelog"))
+                        else if(GetFilename(file).ToLower().Contains("changelog"))
                             File.Copy(file, pathStaging + "\\damodder\\Contents\\packages\\core\\override\\" + mod.UID + "\\changelog.txt", true);
                         else
                             File.Copy(file, pathStaging + "\\damodder\\Contents\\packages\\core\\override\\" + mod.UID + "\\" + GetFilename(file), true);

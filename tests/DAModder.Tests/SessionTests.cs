@@ -34,6 +34,18 @@ namespace DAModder.Tests
                 "Characters/Ann/Profile/Slot_4/save.das", "Characters/Hero/Profile/Slot_10/save.das",
                 "Characters/Hero/Profile/Slot_2/save.das", "packages/core/override/foo/o.erf",
                 "Settings/AddIns.xml", "Settings/DragonAge.ini" }, Archived("test"));
+
+            // Past 100 characters each one keeps its newest save; mods back up without packages.
+            for (int i = 0; i < 100; i++)
+                foreach (String slot in new[] { "Slot_1", "Slot_2" })
+                    Start.Write(Path.Combine(Start.Game, "Characters", "Extra" + i, "Profile", slot, "save.das"));
+            Directory.Delete(Path.Combine(Start.Game, "packages"), true);
+            Start.Run("backup", "many", "games", "limit=1", "mods");
+
+            String[] many = Archived("many");
+            Assert.Equal(102, many.Count(entry => entry.StartsWith("Characters/")));
+            Assert.DoesNotContain(many, entry => entry.EndsWith("Slot_1/save.das"));
+            Assert.Contains("AddIns/my_mod/core/a.erf", many);
         }
 
         [Fact]

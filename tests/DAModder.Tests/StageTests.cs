@@ -75,7 +75,7 @@ namespace DAModder.Tests
         {
             String zip = Path.Combine(Start.Work, "zip");
             Start.Write(Path.Combine(zip, "b.erf"));
-            String archive = Start.Zip(zip, Path.Combine(Start.Work, "My Mod.v2.zip"));
+            String archive = Start.Zip(zip, Path.Combine(Start.Work, "My Mod.v2.ZIP"));
             String[] offered = null;
 
             String output;
@@ -121,7 +121,7 @@ namespace DAModder.Tests
         [Fact]
         public void StageFolderMakesAnOverridePackageWithReadmeAndChangelog()
         {
-            String folder = Path.Combine(Start.Work, "Big Mod");
+            String folder = Path.Combine(Start.Work, "readme and changelog", "Big Mod");
             Start.Write(Path.Combine(folder, "b.erf"));
             Start.Write(Path.Combine(folder, "docs", "ReadMe.md"), "Read this first");
             Start.Write(Path.Combine(folder, "Changelog.md"), "1.1: fixes");
