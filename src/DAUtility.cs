@@ -29,7 +29,6 @@ namespace DAModder
         public void ZipFileCompleted(object sender, ICSharpCode.SharpZipLib.Core.ScanEventArgs args)
         {
             DALog.TraceIn("DAUtility.ZipFileCompleted", args.Name);
-            String sFilename = args.Name;
             // Setting ContinueRunning to true lets FastZip carry on with the next entry. Setting
             // it to false would stop the extraction.
             args.ContinueRunning = true;
@@ -38,15 +37,12 @@ namespace DAModder
 
         public void ZipShowProgress(object sender, ICSharpCode.SharpZipLib.Core.ProgressEventArgs args)
         {
-            float sPercentComplete = args.PercentComplete;
-            
             args.ContinueRunning = true;
         }
 
         public void ZipProcessFile(object sender, ICSharpCode.SharpZipLib.Core.ScanEventArgs args)
         {
             DALog.TraceIn("DAUtility.ZipProcessFile", args.Name);
-            String sFilename = args.Name;
             args.ContinueRunning = true;
             DALog.TraceOut("DAUtility.ZipProcessFile", args.Name);
 
@@ -72,7 +68,6 @@ namespace DAModder
             // sends nothing.
             if (dialogresult == DialogResult.OK)
             {
-                String name = title; ;
                 String description = "##Automated Error Report from DAModder version: " + version + "\n\n" + e.Message + "\n\n" + e.StackTrace;
                 
                 // Only the body is encoded, while the title is put into the XML as it is. A title
@@ -87,7 +82,7 @@ namespace DAModder
                 WebRequest request = WebRequest.Create(path); 
                 request.Method = "POST";
                 request.ContentType = "application/xml"; 
-                String post = "<ticket><body>" + description + "</body><title>" + name + "</title></ticket>";
+                String post = "<ticket><body>" + description + "</body><title>" + title + "</title></ticket>";
                 
                 // ContentLength must be the UTF-8 byte count, not the character count, or a
                 // message with non-ASCII text would be cut short.
@@ -102,9 +97,7 @@ namespace DAModder
                 stream.Write(postBytes, 0, postBytes.Length);
                 stream.Close();
             
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                
-                String responseValue = response.StatusDescription;
+                WebResponse response = request.GetResponse();
                 response.Close();
 
             }
@@ -130,11 +123,9 @@ namespace DAModder
         public String GetFullPath(String sPath)
         {
             DALog.TraceIn("DAUtility.FullPath", sPath);
-            String fullPath = "";
-            
             // Returns the text up to and including the last backslash, for example "C:\\a\\b.zip"
             // gives "C:\\a\\". With no backslash, IndexOf returns -1 and the result is "".
-            fullPath = sPath.Substring(0, sPath.LastIndexOf("\\") + 1);
+            String fullPath = sPath.Substring(0, sPath.LastIndexOf("\\") + 1);
             
             DALog.TraceOut("DAUtility.FullPath", fullPath);
             return fullPath;
@@ -162,10 +153,9 @@ namespace DAModder
         public String GetFilename(String sPath)
         {
             DALog.TraceIn("DAUtility.GetFilename", sPath);
-            String sFilename = "";
             // Cuts at the last backslash or slash. Without either the whole string is returned. A
             // path ending in one gives "".
-            sFilename = sPath.Substring(sPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
+            String sFilename = sPath.Substring(sPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
             DALog.TraceOut("DAUtility.GetFilename", sFilename);
             return sFilename;
         }
@@ -205,13 +195,13 @@ namespace DAModder
             FastZip fastZip = new FastZip(zipEvents);
             fastZip.ExtractZip(sPath, pathStaging + "\\preStage","");
             //Check to see if this is a compatible mod...do we have a dazip file?
-            String[] dazips = Directory.GetFiles(pathStaging + "\\preStage", "*", SearchOption.TopDirectoryOnly);
+            String[] preFiles = Directory.GetFiles(pathStaging + "\\preStage", "*", SearchOption.TopDirectoryOnly);
 
             String dazip = "";
 
             // When more than one .dazip sits at the top level, the last one listed wins. The
             // extension test picks them out of all the top-level files, whatever their case.
-            foreach(String file in dazips)
+            foreach(String file in preFiles)
             {
                 if (GetFileExtension(file).ToLower() == "dazip")
                 {
@@ -254,7 +244,6 @@ namespace DAModder
             else
             {
 
-                Boolean hasManifest = false;
                 DAModDetails mod = new DAModDetails();
                 mod.Clear();
 
@@ -262,8 +251,6 @@ namespace DAModder
                 
                 if (File.Exists(pathStaging + "\\preStage\\Manifest.xml"))
                 {
-                    
-                    hasManifest = true;
                     mod.LoadManifest(pathStaging + "\\preStage\\Manifest.xml");
                     // The UID check must come before any folder is built from mod.UID. The
                     // CreateDirectory and File.Copy calls below join it straight into the staging
@@ -292,7 +279,6 @@ namespace DAModder
                 }
                 else
                 {
-                    hasManifest = false;
                     //Ok we need to guess stuff now...*sigh*
                     String sFileName = GetFilename(sPath);
                     // Throws when the file name has no ".zip" in it, in any case. Example:
@@ -360,11 +346,6 @@ namespace DAModder
                     else if (preDirs.Length == 1)
                     {
                         //Don't have a dazip file, but there is only one folder, so possibly the dev just wrapped the whole thing in a folder
-                        String[] fullDirs = Directory.GetDirectories(pathStaging + "\\preStage", "*", SearchOption.AllDirectories);
-                        // fullDirs[0] is taken to be the single top-level folder. extractPath is
-                        // computed, but nothing below reads it.
-                        String extractPath = GetFilename(fullDirs[0]);
-                        extractPath = extractPath.ToLower();
                         NonCompatibleMod ncmod = new NonCompatibleMod();
                         ncmod.UID = mod.UID;
                         ncmod.Name = mod.Name;
