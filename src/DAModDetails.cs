@@ -317,10 +317,9 @@ namespace DAModder
             string[] relpaths = new string[fullpaths.Length];
             for (int i = 0; i < fullpaths.Length; i++)
             {
-                int icontpos = sModPath.Length;
-                // Drops the mod's own "\Contents" folder (9 characters after ModPath), so
-                // "C:\M\Contents\data\x" becomes "\data\x" with its leading backslash kept.
-                relpaths[i] = fullpaths[i].Remove(0, icontpos + 9);
+                // Drops the mod's own Contents folder, so "C:\M\Contents\data\x" becomes "\data\x"
+                // with its leading backslash kept.
+                relpaths[i] = fullpaths[i].Remove(0, strModContentsPath.Length);
             }
             DALog.TraceOut("DAModDetails.GetModDirectories", "");
             return (relpaths);
@@ -371,10 +370,9 @@ namespace DAModder
             string[] relpaths = new string[fullpaths.Length];
             for (int i = 0; i < fullpaths.Length; i++)
             {
-                int icontpos = sModPath.Length;
-                // Keeps only the part after the mod's own "\Contents" (9 characters), so each entry
-                // starts with a backslash and is relative to the Contents folder.
-                relpaths[i] = fullpaths[i].Remove(0, icontpos + 9);
+                // Keeps only the part after the mod's own Contents folder, so each entry starts with
+                // a backslash and is relative to it.
+                relpaths[i] = fullpaths[i].Remove(0, strModContentsPath.Length);
             }
             DALog.TraceOut("DAModDetails.GetModFiles", "");
             return (relpaths);
@@ -426,24 +424,24 @@ namespace DAModder
                 
             // Matches any file with "readme" in its name anywhere below the mod folder; only the
             // first match is read.
-            string[] p1 = Array.FindAll(Directory.GetFiles(this.ModPath, "*",
+            string[] readmes = Array.FindAll(Directory.GetFiles(this.ModPath, "*",
                 SearchOption.AllDirectories), f => Path.GetFileName(f).ToLower().Contains("readme"));
-            if (p1.Length > 0)
+            if (readmes.Length > 0)
             {
 
-                FileStream fs = File.OpenRead(p1[0]);
-                byte[] bitin = new byte[1024];
+                FileStream fs = File.OpenRead(readmes[0]);
+                byte[] buffer = new byte[1024];
                 // true makes the encoder emit a byte order mark when encoding; it has no effect on
                 // decoding here.
-                UTF8Encoding temp = new UTF8Encoding(true);
+                UTF8Encoding utf8 = new UTF8Encoding(true);
                 int iRead;
                 // Decodes in 1024-byte chunks; the decoder keeps a multi-byte UTF-8 character split
                 // across a chunk boundary until its last byte is read.
-                Decoder decoder = temp.GetDecoder();
-                while ((iRead = fs.Read(bitin, 0, bitin.Length)) > 0)
+                Decoder decoder = utf8.GetDecoder();
+                while ((iRead = fs.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    char[] chars = new char[decoder.GetCharCount(bitin, 0, iRead)];
-                    decoder.GetChars(bitin, 0, iRead, chars, 0);
+                    char[] chars = new char[decoder.GetCharCount(buffer, 0, iRead)];
+                    decoder.GetChars(buffer, 0, iRead, chars, 0);
                     strRead += new string(chars);
                 }
                 fs.Close();
@@ -464,22 +462,22 @@ namespace DAModder
                 return "";
             }
 
-            string[] p1 = Array.FindAll(Directory.GetFiles(this.ModPath, "*",
+            string[] changelogs = Array.FindAll(Directory.GetFiles(this.ModPath, "*",
                 SearchOption.AllDirectories), f => Path.GetFileName(f).ToLower().Contains("changelog"));
-            if (p1.Length > 0)
+            if (changelogs.Length > 0)
             {
 
                 // Opens the first file found whose name contains "changelog"; an empty result
                 // leaves the returned string empty.
-                FileStream fs = File.OpenRead(p1[0]);
-                byte[] bitin = new byte[1024];
-                UTF8Encoding temp = new UTF8Encoding(true);
+                FileStream fs = File.OpenRead(changelogs[0]);
+                byte[] buffer = new byte[1024];
+                UTF8Encoding utf8 = new UTF8Encoding(true);
                 int iRead;
-                Decoder decoder = temp.GetDecoder();
-                while ((iRead = fs.Read(bitin, 0, bitin.Length)) > 0)
+                Decoder decoder = utf8.GetDecoder();
+                while ((iRead = fs.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    char[] chars = new char[decoder.GetCharCount(bitin, 0, iRead)];
-                    decoder.GetChars(bitin, 0, iRead, chars, 0);
+                    char[] chars = new char[decoder.GetCharCount(buffer, 0, iRead)];
+                    decoder.GetChars(buffer, 0, iRead, chars, 0);
                     strRead += new string(chars);
                 }
                 fs.Close();
@@ -577,14 +575,14 @@ namespace DAModder
                 DALog.TraceOut("DAModDetails.Load", "ModPath does not exist");
                 return;
             }
-            string[] p1 = Array.FindAll(Directory.GetFiles(this.sModPath, "*",
+            string[] matches = Array.FindAll(Directory.GetFiles(this.sModPath, "*",
                 SearchOption.AllDirectories), f => Path.GetFileName(f).ToLower().Contains("readme"));
-            if(p1.Length>0)
+            if(matches.Length>0)
                 this.bHasReadme = true;
 
-            p1 = Array.FindAll(Directory.GetFiles(this.sModPath, "*",
+            matches = Array.FindAll(Directory.GetFiles(this.sModPath, "*",
                 SearchOption.AllDirectories), f => Path.GetFileName(f).ToLower().Contains("changelog"));
-            if(p1.Length>0)
+            if(matches.Length>0)
                 this.bHasChangelog = true;
 
             DALog.TraceOut("DAModDetails.Load", "UID=" + this.UID + ", ModPath=" + this.ModPath);
@@ -602,8 +600,6 @@ namespace DAModder
         public void LoadManifest(string sPath)
         {
             DALog.TraceIn("DAModDetails.LoadManifest", sPath);
-            DAXMLParser p = new DAXMLParser();
-            
             this.sModPath = this.CleanManifestPath(sPath);
             // An empty UID makes Load take the manifest branch.
             UID = "";
@@ -638,13 +634,11 @@ namespace DAModder
 
             while (xmlread.Read())
             {
-                XmlNodeType nType = xmlread.NodeType;
                 // Only element nodes are examined; the first AddInItem ends the scan.
-                if(nType != XmlNodeType.Element)
+                if(xmlread.NodeType != XmlNodeType.Element)
                     continue;
 
-                    String sNodeName = xmlread.Name;
-                    switch(sNodeName)
+                    switch(xmlread.Name)
                     {
                         case "AddInItem":
                             // The UID is the first attribute of the first AddInItem; later items
