@@ -153,9 +153,7 @@ namespace DAModder
 		{
 			DALog.TraceIn("DASessionManager.BaseFilename", sPath);
 			
-			string sBaseFilename = "";
-			
-			sBaseFilename = sPath.Substring(sPath.LastIndexOfAny(new char[] {'\\', '/'})+1);
+			string sBaseFilename = sPath.Substring(sPath.LastIndexOfAny(new char[] {'\\', '/'})+1);
 			
 			DALog.TraceOut("DASessionManager.BaseFilename", sBaseFilename);
 			return sBaseFilename;
@@ -168,9 +166,7 @@ namespace DAModder
 		{
 			DALog.TraceIn("DASessionManager.FullPath", sPath);
 			
-			string sFullPath = "";
-			
-			sFullPath = sPath.Substring(0, sPath.LastIndexOfAny(new char[] {'\\', '/'})+1);
+			string sFullPath = sPath.Substring(0, sPath.LastIndexOfAny(new char[] {'\\', '/'})+1);
 			
 			DALog.TraceOut("DASessionManager.FullPath", sFullPath);
 			return sFullPath;
@@ -183,9 +179,7 @@ namespace DAModder
 		{
 			DALog.TraceIn("DASessionManager.FilePath", sPath);
 			
-			string sFilePath = "";
-			
-			sFilePath=FullPath(sPath);
+			string sFilePath=FullPath(sPath);
 			
 			string tmp = sFilePath.Remove(sFilePath.LastIndexOf("\\"));
 			
@@ -213,8 +207,7 @@ namespace DAModder
 				
 				if(bRemainder) // Just remove the base path and return the rest in all cases...
 				{
-					string tmpPath			= sPath.Substring(sBasePath.Length);
-					sDragonAgePath 			= tmpPath;
+					sDragonAgePath 			= sPath.Substring(sBasePath.Length);
 				}
 				else
 				{
@@ -658,25 +651,22 @@ namespace DAModder
 				// With all five slots taken, the slot with the oldest last-write time is replaced.
 				// The starting point is the current time, so any file written earlier wins, and
 				// slot 1 is used if none is older.
-				DateTime dtate1 = System.DateTime.Now;
-				DateTime ldtate1 = System.DateTime.Now.ToLocalTime();
+				DateTime dtOldest = System.DateTime.Now;
 
-				int		iOf;
+				int		iOldest = 1;
 
-				iOf=1;
 				for(int i=1; i < 6;i++)
 				{
-					dtate1 = System.IO.File.GetLastWriteTime(sBasePath + @"\DAModder\Backup\Backup." + i);
-					dtate1.ToLocalTime();
-					if(System.DateTime.Compare(dtate1, ldtate1) < 0)
+					DateTime dtWritten = System.IO.File.GetLastWriteTime(sBasePath + @"\DAModder\Backup\Backup." + i);
+					if(System.DateTime.Compare(dtWritten, dtOldest) < 0)
 					{
-							iOf=i;
-							ldtate1 = dtate1;
+							iOldest=i;
+							dtOldest = dtWritten;
 					}
 				}
 				
-				System.IO.File.Delete(sBasePath + @"\DAModder\Backup\Backup." + iOf);
-				CreateNewSession(Convert.ToString(iOf));	
+				System.IO.File.Delete(sBasePath + @"\DAModder\Backup\Backup." + iOldest);
+				CreateNewSession(Convert.ToString(iOldest));	
 			}
 			
 			DALog.TraceOut("DASessionManager.CreateNewAutoSession","");
@@ -754,7 +744,7 @@ namespace DAModder
 				DALog.TraceIn("DASessionManager.CharacterManager.CharacterManager","");
 				aCharacters = new Character[100];
 			
-				for(int i = 0; i < 100; i++)
+				for(int i = 0; i < aCharacters.Length; i++)
 				{
 					aCharacters[i].Name = "";
 					aCharacters[i].SaveSlots = new int[50];
